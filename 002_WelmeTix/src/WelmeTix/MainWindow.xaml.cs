@@ -89,7 +89,7 @@ namespace WelmeTix
             }
         }
 
-        private Hardcodet.Wpf.TaskbarNotification.TaskbarIcon tbi;
+        private H.NotifyIcon.TaskbarIcon tbi;
         private bool runAsInProgress = false;
         private Process syvaNor;
         private Process UWVeditor;
@@ -120,7 +120,9 @@ namespace WelmeTix
             InitializeComponent();
             header = AssemblyTitle + " |  Version " + AssemblyVersion + " | ";
             this.Title = header;
-            this.tbi = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)this.FindResource("MyNotifyIcon");
+            this.tbi = (H.NotifyIcon.TaskbarIcon)this.FindResource("MyNotifyIcon");
+            // An icon held in resources is only created on request.
+            this.tbi.ForceCreate(false);
 
             // The checker is created before the event subscription below; Checked is static, so
             // this window handles polls of every checker instance.
@@ -200,7 +202,7 @@ namespace WelmeTix
             {
                 switch (gameCheck.GameRunning)
                 {
-                    case Wings.Games.NoGame:
+                    case Wings.Games.None:
                     {
                         try
                         {
@@ -655,7 +657,7 @@ namespace WelmeTix
             {
                 checkBox_AST.IsChecked = false;
                 this.Title = header + "AutoStart Disabled";
-                tbi.ShowBalloonTip("SyvaNor-Wings Launcher", "Auto Start is disabled", Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Info);
+                tbi.ShowNotification("SyvaNor-Wings Launcher", "Auto Start is disabled", H.NotifyIcon.Core.NotificationIcon.Info);
             }
         }
 
