@@ -267,7 +267,8 @@ namespace ForceFeel
                 }
                 log.LogWrite("Start device thread...");
                 // The thread owns the serial port from here on. Only Close stops it, through
-                // taskExitFlag.
+                // taskExitFlag, which a new Open clears.
+                lock (locker) { taskExitFlag = false; }
                 playbackThread = new Thread(new ParameterizedThreadStart(ForceFeelPlayAsync));
                 playbackThread.Start(selectedPortName);
             }
@@ -520,9 +521,8 @@ namespace ForceFeel
 
         public bool PlayEffectFromEffectsCache(int effectID, uint playNumber)
         {
-            // The first play is queued before playNumber is checked. With playNumber 0 the effect
-            // still plays once, yet false is returned.
-            if (!PlayEffectFromEffectsCache(effectID) || playNumber < 1) return false;
+            // A count of 0 is refused before anything is queued.
+            if (playNumber < 1 || !PlayEffectFromEffectsCache(effectID)) return false;
 
             if (playNumber > 1)
             {
@@ -640,7 +640,7 @@ namespace ForceFeel
         {
             // Effects loaded from a file always have ID 0, so their repeats and stops are matched
             // by ID 0.
-            if (!PlayEffectFromFile(effectFilePath) || playNumber < 1) return false;
+            if (playNumber < 1 || !PlayEffectFromFile(effectFilePath)) return false;
             try
             {
                 if (playNumber > 1)
@@ -987,11 +987,11 @@ namespace ForceFeel
 
                             // Linear ramp between points: the motor starts at the previous point's
                             // amplitude and moves toward the current one. The remaining time tmp
-                            // is scaled by ramps50ms per 50 ms and subtracted. Example: previous
-                            // 0, current 100, duration 500 gives ramp 10 per 50 ms. With 200 ms
-                            // left, 100 - 10*200/50 = 60 percent-of-255 units, then /2.55 gives
-                            // 23.
-                            vibrationElement.currentMotorPower[m] = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1] - (uint)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * tmp / 50)) / 2.55);
+                            // is scaled by ramps50ms per 50 ms and subtracted as a signed value, so
+                            // a falling ramp starts above the current point. Example: previous 0,
+                            // current 100, duration 500 gives ramp 10 per 50 ms. With 200 ms left,
+                            // 100 - 10*200/50 = 60 percent-of-255 units, then /2.55 gives 23.
+                            vibrationElement.currentMotorPower[m] = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1] - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * tmp / 50)) / 2.55);
                         }
                     }
                 }
