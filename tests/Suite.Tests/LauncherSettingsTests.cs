@@ -28,13 +28,29 @@ namespace Suite.Tests
         }
 
         [Fact]
-        public void MissingFileGivesFalseAndKeepsDefaults()
+        public void MissingOrRootlessFileGivesFalseAndKeepsDefaults()
         {
             var settings = new LauncherSettings(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            Assert.False(settings.ReadFromFile());
+            File.WriteAllText(settings.PathToFile, "<!-- no root -->");
             Assert.False(settings.ReadFromFile());
             Assert.True(settings.EnableLogging);
             Assert.False(settings.StartHidden);
             Assert.Equal("Condor_2.xml", settings.Condor_2_presetFile);
+        }
+
+        [Fact]
+        public void BadOrMissingEntriesFallBack()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Launcher_Settings><Enable_Log Value=\"maybe\" /><Run_as_Administrator Value=\"maybe\" />" +
+                "<Aerofly_FS_2_Preset_File Value=\"mine.xml\" /></Launcher_Settings>");
+            var settings = new LauncherSettings(file) { EnableLogging = false, RunAs = true, Falcon_BMSpresetFile = "old.xml" };
+            Assert.True(settings.ReadFromFile());
+            Assert.True(settings.EnableLogging);
+            Assert.True(settings.RunAs);
+            Assert.Equal("Falcon_BMS.xml", settings.Falcon_BMSpresetFile);
+            Assert.Equal("mine.xml", settings.Aerofly_FS_2presetFile);
         }
     }
 }

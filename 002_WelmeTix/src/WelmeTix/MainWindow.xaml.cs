@@ -347,7 +347,7 @@ namespace WelmeTix
 
         /// <summary>
         /// Copies a default preset into the settings folder for each assigned file that is missing;
-        /// existing files are never overwritten. Condor_2 gets no default copy here.
+        /// existing files are never overwritten.
         /// </summary>
         private void makePresetFiles()
         {
@@ -355,6 +355,7 @@ namespace WelmeTix
             nl.Add(l_settings.Falcon_BMSpresetFile);
             nl.Add(l_settings.Aerofly_FS_2presetFile);
             nl.Add(l_settings.IL2_Great_Battles_presetFile);
+            nl.Add(l_settings.Condor_2_presetFile);
             foreach(var name in nl)
             {
                 string fileName = Wings.GameChecker.SettingsFolder + "\\" + name;
@@ -384,8 +385,7 @@ namespace WelmeTix
             if (this.checkBoxLog.IsChecked == true)
             {
                 l_settings.EnableLogging = true;
-                // Turning logging on clears earlier text, including lines written while it was
-                // off.
+                // Turning logging on clears earlier text.
                 textBox.Clear();
             }
             else
@@ -404,9 +404,8 @@ namespace WelmeTix
         }
 
         /// <summary>
-        /// The forced flag and colour only apply when logging is on or forced, yet the text is
-        /// appended in every case; colour 0 keeps the current colour, 1 makes the whole box red and
-        /// any other value black.
+        /// A line is shown only while logging is on or when forced; colour 0 keeps the current
+        /// colour, 1 makes the whole box red and any other value black.
         /// </summary>
         private void addToLogWindow(string str, bool forced = false, int colorCode = 0)
         {
@@ -429,10 +428,10 @@ namespace WelmeTix
                         break;
                     }
                 }
+                // Time parts are not zero-padded, so 9:05:03 appears as "9:5:3".
+                textBox.AppendText(Environment.NewLine + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":" + System.DateTime.Now.Second + " " + str);
+                textBox.PageDown();
             }
-            // Time parts are not zero-padded, so 9:05:03 appears as "9:5:3".
-            textBox.AppendText(Environment.NewLine + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":" + System.DateTime.Now.Second + " " + str);
-            textBox.PageDown();
         }
 
         private void setLabelTextAndColor(string text, SolidColorBrush color)
@@ -489,15 +488,9 @@ namespace WelmeTix
                                     this.Dispatcher.Invoke(this.setParams, new object[] { avInfo, Brushes.Red });
                                     return;
                                 }
-                                // Example: local 3.1 against remote 2.4 passes the major check but
-                                // fails here on the minor, falling through to the "couldn't check"
-                                // text.
-                                if (iVersion >= Convert.ToInt16(a[0]) && mVersion >= Convert.ToInt16(a[1]))
-                                {
-                                    this.Dispatcher.Invoke(this.setParams, new object[] { uptodate, Brushes.Black });
-                                    return;
-                                }
-                                this.Dispatcher.Invoke(this.setParams, new object[] { couldnot, Brushes.Black });
+                                // Neither the major nor the minor is behind, so it is up to date,
+                                // as local 3.1 is against remote 2.4.
+                                this.Dispatcher.Invoke(this.setParams, new object[] { uptodate, Brushes.Black });
                                 return;
                             }
 
