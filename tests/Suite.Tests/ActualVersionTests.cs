@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using WelmeTix;
 using Xunit;
 
@@ -9,7 +10,7 @@ namespace Suite.Tests
     public class ActualVersionTests
     {
         [Fact]
-        public void VersionComesFromTheUpdateServerElseEmpty()
+        public async Task VersionComesFromTheUpdateServerElseEmpty()
         {
             string versions = Path.GetTempFileName();
             File.WriteAllText(versions, "{\"SyvaNor-Wings\": \"2;4;note\", \"Other\": \"1;0;x\"}");
@@ -23,11 +24,11 @@ namespace Suite.Tests
                 string serving = server.StandardOutput.ReadLine();
                 // The address in the code stays; the run reaches the stand-in through the proxy setting.
                 Environment.SetEnvironmentVariable("http_proxy", serving.Substring(serving.IndexOf("http://")));
-                Assert.Equal("2;4;note", ActualVersion.Get("SyvaNor-Wings").Result);
-                Assert.Equal("", ActualVersion.Get("Missing").Result);
+                Assert.Equal("2;4;note", await ActualVersion.Get("SyvaNor-Wings"));
+                Assert.Equal("", await ActualVersion.Get("Missing"));
                 server.Kill();
                 server.WaitForExit();
-                Assert.Equal("", ActualVersion.Get("SyvaNor-Wings").Result);
+                Assert.Equal("", await ActualVersion.Get("SyvaNor-Wings"));
             }
         }
     }
