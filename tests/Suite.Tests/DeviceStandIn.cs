@@ -38,7 +38,7 @@ namespace Suite.Tests
             process = Process.Start(start);
             process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
             process.BeginOutputReadLine();
-            Assert(() => Lines.Any(l => l.StartsWith("device on")), "the device did not start");
+            WaitUntil(() => Lines.Any(l => l.StartsWith("device on")), "the device did not start");
         }
 
         public List<string> Lines { get { lock (lines) return lines.ToList(); } }
@@ -52,7 +52,7 @@ namespace Suite.Tests
                 .Select(m => Tuple.Create(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value))).ToList();
         }
 
-        public static void Assert(Func<bool> condition, string message, int milliseconds = 10000)
+        public static void WaitUntil(Func<bool> condition, string message, int milliseconds = 10000)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())

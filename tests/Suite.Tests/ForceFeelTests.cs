@@ -51,7 +51,7 @@ namespace Suite.Tests
         public void OpenFindsTheDeviceAndStartsPolling()
         {
             using (var device = OpenDevice())
-                DeviceStandIn.Assert(() => device.Lines.Contains("P"), "no status poll");
+                DeviceStandIn.WaitUntil(() => device.Lines.Contains("P"), "no status poll");
         }
 
         [Fact]
@@ -60,13 +60,13 @@ namespace Suite.Tests
             using (var device = OpenDevice())
             {
                 Assert.True(forceFeel.Close());
-                DeviceStandIn.Assert(() => device.Motors().Count == 8, "motors not zeroed");
+                DeviceStandIn.WaitUntil(() => device.Motors().Count == 8, "motors not zeroed");
                 Assert.Equal(Enumerable.Range(0, 8).Select(m => Tuple.Create(m, 0)), device.Motors());
 
                 device.Clear();
                 Assert.True(forceFeel.Open());
                 Assert.True(forceFeel.PlayEffectFromFile(Effect("0202", "", 0, 0, 100, 255)));
-                DeviceStandIn.Assert(() => device.Motors().Any(m => m.Item2 == 100), "nothing played after the second Open");
+                DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 100), "nothing played after the second Open");
             }
         }
 
@@ -111,7 +111,7 @@ namespace Suite.Tests
                 Assert.True(forceFeel.AddEffectFromFileInEffectsCache(Effect("0202", "", 0, 0, 100, 255, 200, 100), 3));
                 Assert.False(forceFeel.PlayEffectFromEffectsCache(3, 0));
                 Assert.True(forceFeel.PlayEffectFromEffectsCache(3, 3));
-                DeviceStandIn.Assert(() => Completions(3) == 3, "three plays did not complete");
+                DeviceStandIn.WaitUntil(() => Completions(3) == 3, "three plays did not complete");
                 Assert.Equal(new[] { 0, 1 }, device.Motors().Select(m => m.Item1).Distinct().OrderBy(m => m));
                 Assert.Equal(3, device.Motors().Count(m => m.Item1 == 0 && m.Item2 == 100));
             }
@@ -125,10 +125,10 @@ namespace Suite.Tests
                 string file = Effect("0404", "", 0, 0, 100, 255);
                 Assert.False(forceFeel.PlayEffectFromFile(file, 0));
                 Assert.True(forceFeel.PlayEffectFromFile(file, 2));
-                DeviceStandIn.Assert(() => Completions(0) == 2, "two plays did not complete");
+                DeviceStandIn.WaitUntil(() => Completions(0) == 2, "two plays did not complete");
                 Assert.Equal(new[] { 2, 3 }, device.Motors().Select(m => m.Item1).Distinct().OrderBy(m => m));
-                Assert.Equal(1, forceFeel.PlayEffectFromFile(file) ? 1 : 0);
-                DeviceStandIn.Assert(() => Completions(0) == 3, "the single play did not complete");
+                Assert.True(forceFeel.PlayEffectFromFile(file));
+                DeviceStandIn.WaitUntil(() => Completions(0) == 3, "the single play did not complete");
             }
         }
 
@@ -138,7 +138,7 @@ namespace Suite.Tests
             using (OpenDevice())
             {
                 Assert.True(forceFeel.PlayEffectFromFile(Effect("0202", "", 0, 0, 300, 255, 200, 100, 500, 0)));
-                DeviceStandIn.Assert(() => Completions(0) == 1, "the effect did not end", 3000);
+                DeviceStandIn.WaitUntil(() => Completions(0) == 1, "the effect did not end", 3000);
             }
         }
 
@@ -148,10 +148,10 @@ namespace Suite.Tests
             using (var device = OpenDevice())
             {
                 Assert.True(forceFeel.PlayVibration(0x01, true, new uint[] { 0, 100 }, new uint[] { 0, 255 }, 8, ""));
-                DeviceStandIn.Assert(() => device.Motors().Count(m => m.Item2 == 100) >= 3, "the loop did not repeat");
+                DeviceStandIn.WaitUntil(() => device.Motors().Count(m => m.Item2 == 100) >= 3, "the loop did not repeat");
                 Assert.Equal(0, Completions(8));
                 Assert.True(forceFeel.StopVibrationById(8));
-                DeviceStandIn.Assert(() => device.Motors().Last().Item2 == 0, "the motor was not stopped");
+                DeviceStandIn.WaitUntil(() => device.Motors().Last().Item2 == 0, "the motor was not stopped");
             }
         }
 
@@ -163,7 +163,7 @@ namespace Suite.Tests
                 // 20 up to 100 percent over 300 ms, then 100 down to 0 over 500 ms. Each step starts at
                 // its point's value, then ramps from the previous one.
                 Assert.True(forceFeel.PlayVibration(0x01, false, new uint[] { 0, 300, 500 }, new uint[] { 51, 255, 0 }, 6, ""));
-                DeviceStandIn.Assert(() => Completions(6) == 1, "the vibration did not end");
+                DeviceStandIn.WaitUntil(() => Completions(6) == 1, "the vibration did not end");
                 List<int> values = device.Motors().Select(m => m.Item2).ToList();
                 int fallStart = values.IndexOf(0);
                 Assert.Contains(values.Take(fallStart).Skip(values.IndexOf(100) + 1), v => v > 20 && v < 100);
@@ -178,11 +178,11 @@ namespace Suite.Tests
             using (var device = OpenDevice())
             {
                 Assert.True(forceFeel.PlayVibration(0x01, true, new uint[] { 0 }, new uint[] { 102 }, 5, ""));
-                DeviceStandIn.Assert(() => device.Motors().Any(m => m.Item2 == 40), "no motor at 40");
+                DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 40), "no motor at 40");
                 Assert.True(forceFeel.SetEffectGain(5, 50));
-                DeviceStandIn.Assert(() => device.Motors().Any(m => m.Item2 == 20), "gain 50 not applied");
+                DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 20), "gain 50 not applied");
                 Assert.True(forceFeel.SetEffectGain(5, 300));
-                DeviceStandIn.Assert(() => device.Motors().Any(m => m.Item2 == 100), "gain 300 not capped at 100");
+                DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 100), "gain 300 not capped at 100");
                 Assert.All(device.Motors(), m => Assert.True(m.Item2 <= 100));
             }
         }
@@ -194,12 +194,12 @@ namespace Suite.Tests
             forceFeel.OnSettingsUpdated += (sender, audioMode, intensity) => { lock (settings) settings.Add(Tuple.Create(audioMode, intensity)); };
             using (var device = OpenDevice())
             {
-                DeviceStandIn.Assert(() => { lock (settings) return settings.Contains(Tuple.Create(true, 7u)); }, "no status E7,A1");
+                DeviceStandIn.WaitUntil(() => { lock (settings) return settings.Contains(Tuple.Create(true, 7u)); }, "no status E7,A1");
                 forceFeel.SetAudioMode(false);
-                DeviceStandIn.Assert(() => device.Lines.Contains("A0"), "A0 not sent");
-                DeviceStandIn.Assert(() => { lock (settings) return settings.Contains(Tuple.Create(false, 7u)); }, "no status E7,A0");
+                DeviceStandIn.WaitUntil(() => device.Lines.Contains("A0"), "A0 not sent");
+                DeviceStandIn.WaitUntil(() => { lock (settings) return settings.Contains(Tuple.Create(false, 7u)); }, "no status E7,A0");
                 forceFeel.SetAudioMode(true);
-                DeviceStandIn.Assert(() => device.Lines.Contains("A1"), "A1 not sent");
+                DeviceStandIn.WaitUntil(() => device.Lines.Contains("A1"), "A1 not sent");
             }
         }
 
@@ -210,7 +210,7 @@ namespace Suite.Tests
             {
                 forceFeel.Set6ZonesMode(true);
                 Assert.True(forceFeel.PlayVibration(0x30, false, new uint[] { 0, 100 }, new uint[] { 255, 255 }, 2, ""));
-                DeviceStandIn.Assert(() => Completions(2) == 1, "the vibration did not end");
+                DeviceStandIn.WaitUntil(() => Completions(2) == 1, "the vibration did not end");
                 Assert.Equal(new[] { 4, 5, 6, 7 }, device.Motors().Select(m => m.Item1).Distinct().OrderBy(m => m));
             }
         }
@@ -222,13 +222,13 @@ namespace Suite.Tests
             {
                 forceFeel.PlayVibration(0x01, true, new uint[] { 0 }, new uint[] { 255 }, 1, "");
                 forceFeel.PlayVibration(0x02, true, new uint[] { 0 }, new uint[] { 255 }, 2, "");
-                DeviceStandIn.Assert(() => device.Motors().Count(m => m.Item2 == 100) == 2, "motors 0 and 1 not running");
+                DeviceStandIn.WaitUntil(() => device.Motors().Count(m => m.Item2 == 100) == 2, "motors 0 and 1 not running");
                 Assert.True(forceFeel.StopVibrationById(1));
-                DeviceStandIn.Assert(() => device.Motors().Contains(Tuple.Create(0, 0)), "motor 0 not stopped");
+                DeviceStandIn.WaitUntil(() => device.Motors().Contains(Tuple.Create(0, 0)), "motor 0 not stopped");
                 Thread.Sleep(300);
                 Assert.DoesNotContain(Tuple.Create(1, 0), device.Motors());
                 forceFeel.StopVibration();
-                DeviceStandIn.Assert(() => device.Motors().Contains(Tuple.Create(1, 0)), "motor 1 not stopped");
+                DeviceStandIn.WaitUntil(() => device.Motors().Contains(Tuple.Create(1, 0)), "motor 1 not stopped");
             }
         }
 
@@ -266,7 +266,7 @@ namespace Suite.Tests
                 {
                     Assert.True(forceFeel.AddEffectFromFileInEffectsCache(Effect("0202", "<sound path=\"click.wav\" />", 0, 0, 100, 255), 7));
                     Assert.True(forceFeel.PlayEffectFromEffectsCache(7));
-                    DeviceStandIn.Assert(() => Completions(7) == 1, "the effect did not end");
+                    DeviceStandIn.WaitUntil(() => Completions(7) == 1, "the effect did not end");
                     Assert.Contains("Start music", output.ToString());
                 }
             }

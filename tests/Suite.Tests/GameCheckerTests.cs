@@ -30,11 +30,11 @@ namespace Suite.Tests
             try
             {
                 games.Add(Game("Condor"));
-                DeviceStandIn.Assert(() => checker.GameRunning == Games.Condor_2, "Condor not detected");
+                DeviceStandIn.WaitUntil(() => checker.GameRunning == Games.Condor_2, "Condor not detected");
                 games.Add(Game("Il-2"));
-                DeviceStandIn.Assert(() => checker.GameRunning == Games.IL_2_Great_Battles, "Il-2 does not win over Condor");
+                DeviceStandIn.WaitUntil(() => checker.GameRunning == Games.IL_2_Great_Battles, "Il-2 does not win over Condor");
                 games.ForEach(g => { g.Kill(); g.WaitForExit(); });
-                DeviceStandIn.Assert(() => checker.GameRunning == Games.Aerofly_FS_2, "the forced mode is not taken");
+                DeviceStandIn.WaitUntil(() => checker.GameRunning == Games.Aerofly_FS_2, "the forced mode is not taken");
                 Assert.True(checks > 0);
             }
             finally
