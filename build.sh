@@ -16,5 +16,5 @@ dotnet build Suite.slnx
 # The tests run under Mono with a home folder of their own, so nothing is written into the real one.
 home=$(mktemp -d)
 trap 'rm -rf "$home"' EXIT
-HOME=$home XDG_DATA_HOME=$home/.local/share NUGET_PACKAGES=${NUGET_PACKAGES:-$HOME/.nuget/packages} MONO_IOMAP=all \
+HOME=$home XDG_DATA_HOME=$home/.local/share MONO_IOMAP=all \
   LD_PRELOAD=$PWD/stubs/ptyioctl/libptyioctl.so dotnet test Suite.slnx --no-build
