@@ -7,9 +7,10 @@ work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 cd "$work"
 export PNP_DEVICES_FILE=$work/pnp-devices MONO_IOMAP=all
-"$top/stubs/device/forcefeel-device" COM7 7 1 | sed -u 's/^/device: /' &
+"$top/stubs/device/forcefeel-device" COM7 7 1 > >(sed -u 's/^/device: /') &
+device=$!
 until [ -s "$PNP_DEVICES_FILE" ]; do sleep 0.1; done
 LD_PRELOAD=$top/stubs/ptyioctl/libptyioctl.so mono "$top/001_ForceFeel/example/bin/Debug/net48/ForceFeelExample.exe" || status=$?
-pkill -f "forcefeel-device COM7" || true
-wait
+kill "$device"
+wait "$device" || true
 exit ${status:-0}
