@@ -488,8 +488,8 @@ namespace WelmeTix
                                     this.Dispatcher.Invoke(this.setParams, new object[] { avInfo, Brushes.Red });
                                     return;
                                 }
-                                // Neither the major nor the minor is behind, so it is up to date,
-                                // as local 3.1 is against remote 2.4.
+                                // Not behind the remote version, so up to date; a newer major
+                                // counts too, as local 3.1 against remote 2.4.
                                 this.Dispatcher.Invoke(this.setParams, new object[] { uptodate, Brushes.Black });
                                 return;
                             }
