@@ -496,7 +496,7 @@ namespace ForceFeel
 
             // A copy is queued so that playback state changes do not touch the cached entry's
             // fields. Inner lists are still shared, as noted on the Effect copy constructor.
-            effects.Add(new Effect(cachedEffects.ElementAt(effectIdInCache)));
+            lock (effects) { effects.Add(new Effect(cachedEffects.ElementAt(effectIdInCache))); }
 
             log.LogWrite("Play effect ID " + effectID + " from cache requested");
             return true;
@@ -521,16 +521,21 @@ namespace ForceFeel
 
         public bool PlayEffectFromEffectsCache(int effectID, uint playNumber)
         {
-            // A count of 0 is refused before anything is queued.
-            if (playNumber < 1 || !PlayEffectFromEffectsCache(effectID)) return false;
-
-            if (playNumber > 1)
+            // The playback thread is held off until the first play and its repeats are both
+            // queued, so the last queued effect is this one and its repeats are not missed.
+            lock (effects)
             {
-                // The remaining plays, playNumber - 1, are stored separately. When the running
-                // copy finishes, EffectsPlayer matches them by ID and requeues them.
-                Effect temp = new Effect(effects.Last());
-                temp.playbackNumber = playNumber - 1;
-                effectsRepeated.Add(temp);
+                // A count of 0 is refused before anything is queued.
+                if (playNumber < 1 || !PlayEffectFromEffectsCache(effectID)) return false;
+
+                if (playNumber > 1)
+                {
+                    // The remaining plays, playNumber - 1, are stored separately. When the running
+                    // copy finishes, EffectsPlayer matches them by ID and requeues them.
+                    Effect temp = new Effect(effects.Last());
+                    temp.playbackNumber = playNumber - 1;
+                    lock (effectsRepeated) { effectsRepeated.Add(temp); }
+                }
             }
 
             return true;
@@ -639,23 +644,26 @@ namespace ForceFeel
         public bool PlayEffectFromFile(string effectFilePath, uint playNumber)
         {
             // Effects loaded from a file always have ID 0, so their repeats and stops are matched
-            // by ID 0.
-            if (playNumber < 1 || !PlayEffectFromFile(effectFilePath)) return false;
-            try
+            // by ID 0. As for cached effects, the play and its repeats are queued under one lock.
+            lock (effects)
             {
-                if (playNumber > 1)
+                if (playNumber < 1 || !PlayEffectFromFile(effectFilePath)) return false;
+                try
                 {
-                    Effect temp = new Effect(effects.Last());
-                    temp.playbackNumber = playNumber - 1;
-                    effectsRepeated.Add(temp);
+                    if (playNumber > 1)
+                    {
+                        Effect temp = new Effect(effects.Last());
+                        temp.playbackNumber = playNumber - 1;
+                        lock (effectsRepeated) { effectsRepeated.Add(temp); }
+                    }
+                    return true;
                 }
-                return true;
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("My exception" + e);
-                log.LogWrite(e.ToString());
-                return false;
+                catch (Exception e)
+                {
+                    Console.WriteLine("My exception" + e);
+                    log.LogWrite(e.ToString());
+                    return false;
+                }
             }
         }
 
