@@ -28,7 +28,7 @@ namespace ForceFeelExample
             completed.WaitOne(5000);
             completed.WaitOne(5000);
 
-            Console.WriteLine("PlayVibration: " + forceFeel.PlayVibration(0x0C, false, new uint[] { 0, 300, 300 }, new uint[] { 0, 200, 50 }, 5, ""));
+            Console.WriteLine("PlayVibration: " + forceFeel.PlayVibration(0x0404, false, new uint[] { 0, 300, 300 }, new uint[] { 0, 200, 50 }, 5, ""));
             Thread.Sleep(200);
             Console.WriteLine("SetEffectGain(5, 50): " + forceFeel.SetEffectGain(5, 50));
             completed.WaitOne(5000);

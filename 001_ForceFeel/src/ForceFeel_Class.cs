@@ -693,7 +693,9 @@ namespace ForceFeel
         {
             try
             {
-                Vibration newVibration = new Vibration(vibrationId, zones, durations, amplitudes, looped, soundPath);
+                // The zones come in the same two-byte form as an effect file's, and are converted
+                // into SDK bit order like them.
+                Vibration newVibration = new Vibration(vibrationId, (uint)PelrenorZonesFormatParsing((int)zones), durations, amplitudes, looped, soundPath);
                 List<Vibration> newVibrationList = new List<Vibration>() { newVibration };
                 // The vibration ID is also used as the effect ID, and that ID is what
                 // StopVibrationById and SetEffectGain match on.

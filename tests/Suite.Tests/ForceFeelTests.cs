@@ -147,7 +147,7 @@ namespace Suite.Tests
         {
             using (var device = OpenDevice())
             {
-                Assert.True(forceFeel.PlayVibration(0x01, true, new uint[] { 0, 100 }, new uint[] { 0, 255 }, 8, ""));
+                Assert.True(forceFeel.PlayVibration(0x0002, true, new uint[] { 0, 100 }, new uint[] { 0, 255 }, 8, ""));
                 DeviceStandIn.WaitUntil(() => device.Motors().Count(m => m.Item2 == 100) >= 3, "the loop did not repeat");
                 Assert.Equal(0, Completions(8));
                 Assert.True(forceFeel.StopVibrationById(8));
@@ -162,7 +162,7 @@ namespace Suite.Tests
             {
                 // 20 up to 100 percent over 300 ms, then 100 down to 0 over 500 ms. Each step starts at
                 // its point's value, then ramps from the previous one.
-                Assert.True(forceFeel.PlayVibration(0x01, false, new uint[] { 0, 300, 500 }, new uint[] { 51, 255, 0 }, 6, ""));
+                Assert.True(forceFeel.PlayVibration(0x0002, false, new uint[] { 0, 300, 500 }, new uint[] { 51, 255, 0 }, 6, ""));
                 DeviceStandIn.WaitUntil(() => Completions(6) == 1, "the vibration did not end");
                 List<int> values = device.Motors().Select(m => m.Item2).ToList();
                 int fallStart = values.IndexOf(0);
@@ -177,7 +177,7 @@ namespace Suite.Tests
         {
             using (var device = OpenDevice())
             {
-                Assert.True(forceFeel.PlayVibration(0x01, true, new uint[] { 0 }, new uint[] { 102 }, 5, ""));
+                Assert.True(forceFeel.PlayVibration(0x0002, true, new uint[] { 0 }, new uint[] { 102 }, 5, ""));
                 DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 40), "no motor at 40");
                 Assert.True(forceFeel.SetEffectGain(5, 50));
                 DeviceStandIn.WaitUntil(() => device.Motors().Any(m => m.Item2 == 20), "gain 50 not applied");
@@ -209,7 +209,8 @@ namespace Suite.Tests
             using (var device = OpenDevice())
             {
                 forceFeel.Set6ZonesMode(true);
-                Assert.True(forceFeel.PlayVibration(0x30, false, new uint[] { 0, 100 }, new uint[] { 255, 255 }, 2, ""));
+                // Zones take the two-byte form of effect files: zone 3 in both bytes is motors 4 and 5.
+                Assert.True(forceFeel.PlayVibration(0x0808, false, new uint[] { 0, 100 }, new uint[] { 255, 255 }, 2, ""));
                 DeviceStandIn.WaitUntil(() => Completions(2) == 1, "the vibration did not end");
                 Assert.Equal(new[] { 4, 5, 6, 7 }, device.Motors().Select(m => m.Item1).Distinct().OrderBy(m => m));
             }
@@ -220,8 +221,8 @@ namespace Suite.Tests
         {
             using (var device = OpenDevice())
             {
-                forceFeel.PlayVibration(0x01, true, new uint[] { 0 }, new uint[] { 255 }, 1, "");
-                forceFeel.PlayVibration(0x02, true, new uint[] { 0 }, new uint[] { 255 }, 2, "");
+                forceFeel.PlayVibration(0x0002, true, new uint[] { 0 }, new uint[] { 255 }, 1, "");
+                forceFeel.PlayVibration(0x0200, true, new uint[] { 0 }, new uint[] { 255 }, 2, "");
                 DeviceStandIn.WaitUntil(() => device.Motors().Count(m => m.Item2 == 100) == 2, "motors 0 and 1 not running");
                 Assert.True(forceFeel.StopVibrationById(1));
                 DeviceStandIn.WaitUntil(() => device.Motors().Contains(Tuple.Create(0, 0)), "motor 0 not stopped");
