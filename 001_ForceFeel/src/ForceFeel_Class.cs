@@ -1371,6 +1371,9 @@ namespace ForceFeel
             catch (Exception e)
             {
                 Console.WriteLine("My exception" + e);
+                // A failed write, such as a time-out or a withdrawn device, ends the thread too,
+                // and the port is released with it so that a later Open can take it again.
+                try { serialPort?.Close(); } catch { }
             }
             Console.WriteLine("Exit my thread");
         }
