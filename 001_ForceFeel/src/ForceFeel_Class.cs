@@ -941,8 +941,9 @@ namespace ForceFeel
             // This queries Windows Plug and Play entries in the ports device class. The Caption
             // holds "(COMx)", and splitting on parentheses leaves the port name at index 1 and the
             // device ID text after it.
-            ManagementObjectSearcher myDeviceSearcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"");
-            foreach (ManagementObject port in myDeviceSearcher.Get())
+            using ManagementObjectSearcher myDeviceSearcher = new ManagementObjectSearcher("root\\cimv2", "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"");
+            using ManagementObjectCollection ports = myDeviceSearcher.Get();
+            foreach (ManagementObject port in ports)
             {
                 string portName = port["Caption"].ToString() + " - " + port["deviceid"].ToString();
                 string[] splitValues = portName.Split(delimiters);

@@ -1,5 +1,6 @@
 // Stand-in for WMI's System.Management where the OS is not Windows. It holds only what
-// ForceFeel calls: a searcher over Win32_PnPEntity, its result set and the property indexer.
+// ForceFeel calls: a searcher over Win32_PnPEntity, its result set and the property indexer;
+// both are disposed as WMI's are, which here holds nothing to release.
 // The devices plugged in are those listed in the file that PNP_DEVICES_FILE names, one a line:
 // ClassGuid<TAB>Caption<TAB>DeviceID (the device stand-in in stubs/device writes it).
 using System;
@@ -11,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -39,9 +40,11 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -54,6 +57,8 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose() { }
     }
 
     public class ManagementObject
