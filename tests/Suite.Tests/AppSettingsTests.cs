@@ -59,6 +59,19 @@ namespace Suite.Tests
         }
 
         [Fact]
+        public void AFailedSaveLeavesTheOldPreset()
+        {
+            var settings = new AppSettings(Path.Combine(folder, "kept.xml")) { Slider_1_1 = 3 };
+            Assert.True(settings.SaveToFile());
+            settings.Slider_1_1 = 9;
+            settings.Network = null;
+            Assert.ThrowsAny<System.ArgumentException>(() => settings.SaveToFile());
+            var read = new AppSettings(settings.PathToFile);
+            Assert.True(read.ReadFromFile());
+            Assert.Equal(3, read.Slider_1_1);
+        }
+
+        [Fact]
         public void MalformedFileGivesFalseAndChangesNothing()
         {
             string file = Path.Combine(folder, "bad.xml");

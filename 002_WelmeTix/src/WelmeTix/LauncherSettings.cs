@@ -76,9 +76,9 @@ namespace WelmeTix
         public bool SaveToFile()
         {
            
-            // FileMode.Create truncates an existing file, so any element this method does not
-            // write is lost.
-            FileStream FS = new FileStream(PathToFile, FileMode.Create);
+            // The new file replaces any existing one, so any element this method does not write is
+            // lost. It is written beside the old one first, which stays as it was if the save fails.
+            FileStream FS = new FileStream(PathToFile + ".tmp", FileMode.Create);
             if(FS != null)
             {
                 XDocument doc = new XDocument(
@@ -116,6 +116,8 @@ namespace WelmeTix
                 {
                     doc.Save(FS);
                     FS.Close();
+                    if (File.Exists(PathToFile)) File.Replace(PathToFile + ".tmp", PathToFile, null);
+                    else File.Move(PathToFile + ".tmp", PathToFile);
                     return true;
                 }
                 catch (Exception)

@@ -250,10 +250,10 @@ namespace Wings
         /// </summary>
         public bool SaveToFile()
         {
-            // FileMode.Create truncates an existing file at this point, before the document is
-            // built. An exception while building the tree leaves the old preset empty, and that
-            // exception propagates instead of producing false.
-            FileStream file = new FileStream(PathToFile, FileMode.Create);
+            // The document is written to a file beside the preset, which takes the preset's place
+            // only once it is whole, so a failed save leaves the old preset as it was. An exception
+            // while building the tree propagates instead of producing false.
+            FileStream file = new FileStream(PathToFile + ".tmp", FileMode.Create);
             // The Comment text goes in first, as an XML comment ahead of the root element.
             // ReadFromFile never reads it back.
             var document = new XDocument(
@@ -393,9 +393,11 @@ namespace Wings
                 try
                 {
                     // Save writes the whole document to the stream. A failure here, such as a full
-                    // disk, yields false and can leave a partial file.
+                    // disk, yields false and can leave a partial file beside the preset.
                     document.Save(file);
                     file.Close();
+                    if (File.Exists(PathToFile)) File.Replace(PathToFile + ".tmp", PathToFile, null);
+                    else File.Move(PathToFile + ".tmp", PathToFile);
                     return true;
                 }
                 catch (Exception)
