@@ -147,7 +147,9 @@ namespace WelmeTix
 
                 try
                 {
-                    FileStream FS = new FileStream(PathToFile, FileMode.Open);
+                    // Opened for reading only, so a read-only file loads too, and closed when this
+                    // block is left, on success or failure.
+                    using FileStream FS = new FileStream(PathToFile, FileMode.Open, FileAccess.Read);
                     if (FS != null)
                     {                       
 

@@ -427,10 +427,11 @@ namespace Wings
             {
                 try
                 {
-                    // FileMode.Open with the default sharing reads the file exclusively for
-                    // writers. A preset held open elsewhere with write access makes this throw and
-                    // the method returns false.
-                    FileStream file = new FileStream(PathToFile, FileMode.Open);
+                    // The file is opened for reading only, so a read-only preset loads too. The
+                    // default sharing reads it exclusively for writers: a preset held open
+                    // elsewhere with write access makes this throw and the method returns false.
+                    // The stream is closed when this block is left, on success or failure.
+                    using FileStream file = new FileStream(PathToFile, FileMode.Open, FileAccess.Read);
                     if (file != null)
                     {
                         // A malformed document throws here, before any property is assigned, and
@@ -1179,8 +1180,6 @@ namespace Wings
                         }
                         catch (Exception) { }
 
-                        // The stream is closed only on this success path. When an exception jumps
-                        // to the outer catch, the stream stays open until it is finalized.
                         file.Close();
                         return true;
                     }
