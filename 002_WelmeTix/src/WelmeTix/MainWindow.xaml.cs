@@ -204,6 +204,9 @@ namespace WelmeTix
                 {
                     case Wings.Games.None:
                     {
+                        // With no game running, no elevated start is awaited any more: the program
+                        // may have started, been closed, or its elevation prompt cancelled.
+                        runAsInProgress = false;
                         try
                         {
                             Process[] pByName = Process.GetProcessesByName("SyvaNor-Wings");
@@ -213,7 +216,6 @@ namespace WelmeTix
                                 // started; if the running copy came from elsewhere it throws, and
                                 // the empty catch below swallows that.
                                 syvaNor.CloseMainWindow();
-                                runAsInProgress = false;
                                 addToLogWindow("SyvaNor-Wings close");
                                 if (l_settings.RunAs)
                                 {
@@ -267,8 +269,8 @@ namespace WelmeTix
                                         {
                                             // Set before Start so that, while the elevation prompt
                                             // is open and no process is listed yet, the next poll
-                                            // does not launch a second copy; it is cleared only
-                                            // when a poll sees no game and a running program.
+                                            // does not launch a second copy; it is cleared when a
+                                            // poll sees no game.
                                             runAsInProgress = true;
                                         }
                                         syvaNor.Start();
