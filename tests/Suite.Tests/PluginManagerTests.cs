@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using WelmeTix;
 using Xunit;
@@ -12,13 +11,11 @@ namespace Suite.Tests
         [Fact]
         public void PluginIsCopiedWhenAbsentOrDifferentAndLogged()
         {
-            string program = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            string plugin = Path.Combine(Directory.CreateDirectory(Path.Combine(program, "plugins")).FullName, "AFS2-SyvaNor-Wings.dll");
+            // The plugin ships in the program's folder; the working directory is elsewhere.
+            string plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
+            string plugin = Path.Combine(Directory.CreateDirectory(plugins).FullName, "AFS2-SyvaNor-Wings.dll");
             File.WriteAllText(plugin, "first");
-            // Mono's File.Exists, unlike its other file calls, does not map the backslash of a
-            // relative path (plugins\AFS2-...) even with MONO_IOMAP=all: a link under that literal
-            // name lets the code's path be found as Windows finds it.
-            Process.Start(new ProcessStartInfo("ln", "-s plugins/AFS2-SyvaNor-Wings.dll \"plugins\\AFS2-SyvaNor-Wings.dll\"") { UseShellExecute = false, WorkingDirectory = program }).WaitForExit();
+            string program = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             string simulator = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Aerofly FS 2", "external_dll");
             string installed = Path.Combine(simulator, "AFS2-SyvaNor-Wings.dll");
             var log = new List<string>();
@@ -51,6 +48,7 @@ namespace Suite.Tests
                 Environment.CurrentDirectory = directory;
                 PluginManager.AddToLog_PM -= logged;
                 Directory.Delete(Path.GetDirectoryName(simulator), true);
+                Directory.Delete(plugins, true);
             }
         }
     }

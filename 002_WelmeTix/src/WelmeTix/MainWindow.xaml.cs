@@ -363,15 +363,15 @@ namespace WelmeTix
                 string fileName = Wings.GameChecker.SettingsFolder + "\\" + name;
                 if (!System.IO.File.Exists(fileName))
                 {
-                    // Source files are resolved against the working directory; a missing template
-                    // throws out of Window_Loaded.
-                    System.IO.File.Copy("Preset1.xml", fileName);
+                    // The templates come from the program's own folder, whatever the working
+                    // directory; a missing template throws out of Window_Loaded.
+                    System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Preset1.xml"), fileName);
                 }
             }
             string WTAfile = Wings.GameChecker.SettingsFolder + "\\" + l_settings.War_Thunder_Aviation_presetFile;
             if (!System.IO.File.Exists(WTAfile))
             {
-                System.IO.File.Copy("WTApreset.xml", WTAfile);
+                System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WTApreset.xml"), WTAfile);
             }
         }
 

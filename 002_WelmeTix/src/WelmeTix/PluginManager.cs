@@ -32,9 +32,8 @@ namespace WelmeTix
                 // copied or logged.
                 if (Directory.Exists(folder))
                 {
-                    // Relative path, so it resolves against the process working directory, not the
-                    // executable's folder.
-                    fileToPut = @"plugins\AFS2-SyvaNor-Wings.dll";
+                    // Taken from the program's own folder, whatever the working directory.
+                    fileToPut = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"plugins\AFS2-SyvaNor-Wings.dll");
                     installedPlugin = folder + "\\" + @"AFS2-SyvaNor-Wings.dll";
                     if (!File.Exists(installedPlugin))
                     {
