@@ -99,7 +99,7 @@ namespace Suite.Tests
         public void ShippedPresetsStandInTheLauncherFolderAndRead()
         {
             foreach (string preset in new[] { "Preset1.xml", "WTApreset.xml" })
-                Assert.True(new AppSettings(Path.Combine(DeviceStandIn.Root, "002_WelmeTix", "bin", "Debug", "net48", preset)).ReadFromFile(), preset);
+                Assert.True(new AppSettings(Path.Combine(DeviceStandIn.Root, "WelmeTix", "bin", "Debug", "net48", preset)).ReadFromFile(), preset);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Suite.Tests
         public ForceFeelTests()
         {
             Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(DeviceStandIn.Root, "001_ForceFeel", "example", "click.wav"), Path.Combine(folder, "click.wav"));
+            File.Copy(Path.Combine(DeviceStandIn.Root, "ForceFeel", "example", "click.wav"), Path.Combine(folder, "click.wav"));
             forceFeel.OnPlayCompleted += (sender, id) => { lock (completed) completed.Add(id); };
         }
 

@@ -11,7 +11,7 @@ namespace Suite.Tests
         [Fact]
         public void StartupPageIsStoredWhereWpfLooksForIt()
         {
-            string startupUri = (string)XElement.Load(Path.Combine(DeviceStandIn.Root, "002_WelmeTix", "src", "WelmeTix", "App.xaml")).Attribute("StartupUri");
+            string startupUri = (string)XElement.Load(Path.Combine(DeviceStandIn.Root, "WelmeTix", "src", "WelmeTix", "App.xaml")).Attribute("StartupUri");
             string wanted = Path.ChangeExtension(startupUri, ".baml").ToLowerInvariant();
 
             var launcher = typeof(WelmeTix.LauncherSettings).Assembly;

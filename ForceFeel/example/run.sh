@@ -10,7 +10,7 @@ export PNP_DEVICES_FILE=$work/pnp-devices MONO_IOMAP=all
 "$top/stubs/device/forcefeel-device" COM7 7 1 > >(sed -u 's/^/device: /') &
 device=$!
 until [ -s "$PNP_DEVICES_FILE" ]; do sleep 0.1; done
-LD_PRELOAD=$top/stubs/ptyioctl/libptyioctl.so mono "$top/001_ForceFeel/example/bin/Debug/net48/ForceFeelExample.exe" || status=$?
+LD_PRELOAD=$top/stubs/ptyioctl/libptyioctl.so mono "$top/ForceFeel/example/bin/Debug/net48/ForceFeelExample.exe" || status=$?
 kill "$device"
 wait "$device" || true
 exit ${status:-0}
