@@ -49,16 +49,16 @@ namespace ForceFeel
                 foreach (uint d in vibDurations) { durations.Add(d); }
                 amplitudes = new List<uint>();
                 ramps50ms = new List<float>();
-                int id = 0;
+                int point = 0;
                 foreach (uint a in vibAmplitudes)
                 {
                     amplitudes.Add(a);
                     // The first point and zero-length points get no ramp. The int cast keeps a
                     // falling amplitude negative instead of wrapping. Example: amplitudes 200 then
                     // 100 over 500 ms give -100/10 = -10 per 50 ms.
-                    if (id == 0 || durations[id] == 0) ramps50ms.Add(0);
-                    else ramps50ms.Add(((Int32)(amplitudes[id] - amplitudes[id - 1])) / (durations[id] / 50.0f));
-                    id++;
+                    if (point == 0 || durations[point] == 0) ramps50ms.Add(0);
+                    else ramps50ms.Add(((Int32)(amplitudes[point] - amplitudes[point - 1])) / (durations[point] / 50.0f));
+                    point++;
                 }
 
             }
@@ -154,9 +154,6 @@ namespace ForceFeel
                 // shared with the source. The SoundPlayer is the same instance as the source's, so
                 // disposing one disposes the other.
                 vibrations = new List<Vibration>(effectToDeepCopy.vibrations); //a copy of List<Vibration> must be used
-                wavPlayer = new SoundPlayer();
-                // The player from the line above is discarded; the copy plays through the source's
-                // SoundPlayer.
                 wavPlayer = effectToDeepCopy.wavPlayer;
             }
         }
@@ -359,16 +356,16 @@ namespace ForceFeel
                         // duration is the gap from the previous point. A time lower than the
                         // previous one gives a zero duration, and the timestamp does not move
                         // back. Example: times 0, 300, 200, 500 give durations 0, 300, 0, 200.
-                        uint timestampInSeconds = (uint)Int32.Parse(vibrationItem.GetAttribute("time"));
-                        uint amplitudeInPercents = (uint)Int32.Parse(vibrationItem.GetAttribute("amplitude"));
+                        uint timestampMS = (uint)Int32.Parse(vibrationItem.GetAttribute("time"));
+                        uint amplitude = (uint)Int32.Parse(vibrationItem.GetAttribute("amplitude"));
                         // The subtraction is done in uint and then cast to int, so a time earlier
                         // than the previous point wraps to a negative int and is clamped to 0
                         // below.
-                        int duration = (int)(timestampInSeconds - timestampZero);
+                        int duration = (int)(timestampMS - timestampZero);
                         if (duration < 0) duration = 0;
                         newVibration.durations.Add((uint)duration);
                         timestampZero += (uint)duration;
-                        newVibration.amplitudes.Add(amplitudeInPercents);
+                        newVibration.amplitudes.Add(amplitude);
                         if (vpointNumber == 0 || newVibration.durations[vpointNumber] == 0) newVibration.ramps50ms.Add(0);
                         else newVibration.ramps50ms.Add((Int32)(((Int32)(newVibration.amplitudes[vpointNumber] - newVibration.amplitudes[vpointNumber - 1])) / (newVibration.durations[vpointNumber] / 50.0f)));
                         vpointNumber++;
@@ -409,15 +406,15 @@ namespace ForceFeel
 
         public bool RemoveEffectFromEffectsCache(int effectID)
         {
-            int id = cachedEffects.FindIndex(a => a.id == effectID);
-            if (id == -1)
+            int index = cachedEffects.FindIndex(a => a.id == effectID);
+            if (index == -1)
             {
                 log.LogWrite("Can't remove effect ID " + effectID + " from cache because it's not found");
                 return false;
             }
             else
             {
-                cachedEffects.RemoveAt(id);
+                cachedEffects.RemoveAt(index);
                 log.LogWrite("Remove effect ID " + effectID + " from cache");
                 return true;
             }
@@ -487,8 +484,8 @@ namespace ForceFeel
 
         public bool PlayEffectFromEffectsCache(int effectID)
         {
-            int effectIdInCache = cachedEffects.FindIndex(a => a.id == effectID);
-            if (effectIdInCache == -1)
+            int indexInCache = cachedEffects.FindIndex(a => a.id == effectID);
+            if (indexInCache == -1)
             {
                 log.LogWrite("Effect ID " + effectID + " not found in cache!!!");
                 return false;
@@ -496,7 +493,7 @@ namespace ForceFeel
 
             // A copy is queued so that playback state changes do not touch the cached entry's
             // fields. Inner lists are still shared, as noted on the Effect copy constructor.
-            lock (effects) { effects.Add(new Effect(cachedEffects.ElementAt(effectIdInCache))); }
+            lock (effects) { effects.Add(new Effect(cachedEffects.ElementAt(indexInCache))); }
 
             log.LogWrite("Play effect ID " + effectID + " from cache requested");
             return true;
@@ -593,13 +590,13 @@ namespace ForceFeel
                     {
                         if (!vibrationItem.Name.StartsWith("vpoint_")) continue;
 
-                        uint timestampInSeconds = (uint)Int32.Parse(vibrationItem.GetAttribute("time"));
-                        uint amplitudeInPercents = (uint)Int32.Parse(vibrationItem.GetAttribute("amplitude"));
-                        int duration = (int)(timestampInSeconds - timestampZero);
+                        uint timestampMS = (uint)Int32.Parse(vibrationItem.GetAttribute("time"));
+                        uint amplitude = (uint)Int32.Parse(vibrationItem.GetAttribute("amplitude"));
+                        int duration = (int)(timestampMS - timestampZero);
                         if (duration < 0) duration = 0;
                         newVibration.durations.Add((uint)duration);
                         timestampZero += (uint)duration;
-                        newVibration.amplitudes.Add(amplitudeInPercents);
+                        newVibration.amplitudes.Add(amplitude);
                         if (vpointNumber == 0 || newVibration.durations[vpointNumber] == 0) newVibration.ramps50ms.Add(0);
                         else newVibration.ramps50ms.Add((Int32)(((Int32)(newVibration.amplitudes[vpointNumber] - newVibration.amplitudes[vpointNumber - 1])) / (newVibration.durations[vpointNumber] / 50.0f)));
                         vpointNumber++;
@@ -679,7 +676,7 @@ namespace ForceFeel
         //  1) zones - the addressing zones: First 8 bits represents
         //  low gamepad zone, second 8 bits represents high gamepad zone
         //  2) durations - the length of vibration (ms)
-        //  3) amplitudes - the power of vibration (0 to 100 in %)
+        //  3) amplitudes - the power of vibration (0 to 255, 255 being full power)
         //  4) vibrationId - Id to be assigned for this vibration
         //
         // return value:
@@ -730,29 +727,29 @@ namespace ForceFeel
         {
             try
             {
-                int id;
+                int index;
                 Effect temp;
 
                 lock (effects)
                 {
-                    id = effects.FindIndex(a => a.id == effectId);
+                    index = effects.FindIndex(a => a.id == effectId);
                     // If the ID is not queued, FindIndex gives -1 and the indexer throws, so false
                     // is returned and the repeated entry is not updated.
-                    temp = effects[id];
+                    temp = effects[index];
                     temp.gain = effectGain;
                     // Effect is a struct, so the modified copy must be written back to the list
                     // for the change to take effect.
-                    effects[id] = temp;
+                    effects[index] = temp;
                 }
 
                 lock (effectsRepeated)
                 {
-                    id = effectsRepeated.FindIndex(a => a.id == effectId);
-                    if (-1 != id)
+                    index = effectsRepeated.FindIndex(a => a.id == effectId);
+                    if (-1 != index)
                     {
-                        temp = effectsRepeated[id];
+                        temp = effectsRepeated[index];
                         temp.gain = effectGain;
-                        effectsRepeated[id] = temp;
+                        effectsRepeated[index] = temp;
                     }
                 }
 
@@ -867,24 +864,24 @@ namespace ForceFeel
 
         public bool StopVibrationById(int vibrationId)
         {
-            int id;
+            int index;
             try
             {
                 lock (effects)
                 {
-                    id = effects.FindIndex(a => a.id == vibrationId);
-                    if (-1 != id)
+                    index = effects.FindIndex(a => a.id == vibrationId);
+                    if (-1 != index)
                     {
-                        effects[id].wavPlayer.Stop();
-                        effects[id].wavPlayer.Dispose();
-                        effects.RemoveAt(id);
+                        effects[index].wavPlayer.Stop();
+                        effects[index].wavPlayer.Dispose();
+                        effects.RemoveAt(index);
                     }
                     // Repeated entries are removed as well, so a stopped effect does not come back
                     // on its next repeat.
-                    id = effectsRepeated.FindIndex(a => a.id == vibrationId);
-                    if (-1 != id)
+                    index = effectsRepeated.FindIndex(a => a.id == vibrationId);
+                    if (-1 != index)
                     {
-                        effectsRepeated.RemoveAt(id);
+                        effectsRepeated.RemoveAt(index);
                     }
                 }
                 return true;
@@ -973,7 +970,7 @@ namespace ForceFeel
             lock (locker){ if (!convertionFrom6to8Zones) return vibElement; /*if conversion not enabled just exit */ }
             // The bits for zones 5 and 6 (0x30) are copied up to zones 7 and 8 (0xC0). Example:
             // zones 0x10 becomes 0x50. Existing bits are kept by the OR.
-            vibElement.zones |= (uint)(vibElement.zones & 0x30) << 2; //conversion of 6zones to 8zones format
+            vibElement.zones |= (vibElement.zones & 0x30) << 2; //conversion of 6zones to 8zones format
             return vibElement;
         }
 
@@ -994,15 +991,15 @@ namespace ForceFeel
                             // Remaining milliseconds until this step's end timestamp.
                             // stepTimestampMS is larger than milliseconds in this branch, so the
                             // value is positive.
-                            uint tmp = (uint)(vibrationElement.stepTimestampMS - milliseconds);
+                            uint remainingMS = (uint)(vibrationElement.stepTimestampMS - milliseconds);
 
                             // Linear ramp between points: the motor starts at the previous point's
-                            // amplitude and moves toward the current one. The remaining time tmp
+                            // amplitude and moves toward the current one. remainingMS
                             // is scaled by ramps50ms per 50 ms and subtracted as a signed value, so
                             // a falling ramp starts above the current point. Example: previous 0,
                             // current 100, duration 500 gives ramp 10 per 50 ms. With 200 ms left,
                             // 100 - 10*200/50 = 60 percent-of-255 units, then /2.55 gives 23.
-                            vibrationElement.currentMotorPower[m] = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1] - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * tmp / 50)) / 2.55);
+                            vibrationElement.currentMotorPower[m] = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1] - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * remainingMS / 50)) / 2.55);
                         }
                     }
                 }
@@ -1168,17 +1165,17 @@ namespace ForceFeel
                             lock (effectsRepeated)
                             {
                                 int effID = effects[ef].id;
-                                int effId = effectsRepeated.FindIndex(a => a.id == effID);
-                                if (effId >= 0)
+                                int repeatIndex = effectsRepeated.FindIndex(a => a.id == effID);
+                                if (repeatIndex >= 0)
                                 {
                                     // A finished effect with pending repeats is replaced in place
                                     // by a fresh copy, and the remaining count goes down by one.
                                     // Example: playNumber 3 leaves 2 in reserve, giving plays 1, 2
                                     // and 3, and the entry is removed when the count reaches 0.
-                                    Effect repeatedEffect = effectsRepeated[effId];
+                                    Effect repeatedEffect = effectsRepeated[repeatIndex];
                                     repeatedEffect.playbackNumber--;
-                                    if (repeatedEffect.playbackNumber == 0) effectsRepeated.RemoveAt(effId);
-                                    else effectsRepeated[effId] = repeatedEffect;
+                                    if (repeatedEffect.playbackNumber == 0) effectsRepeated.RemoveAt(repeatIndex);
+                                    else effectsRepeated[repeatIndex] = repeatedEffect;
                                     // The copy's vibrations are the same structs whose
                                     // playbackStep and ended were already set. How the repeat
                                     // restarts depends on that shared state.
@@ -1340,9 +1337,7 @@ namespace ForceFeel
 
                     //################## Data array section starts here ##################
 
-                    uint[] outMotorValues = new uint[8];
-
-                    outMotorValues = EffectsPlayer(currentFrameTime);
+                    uint[] outMotorValues = EffectsPlayer(currentFrameTime);
 
                     uint p = 0;
                     foreach (uint motor in outMotorValues)
