@@ -164,11 +164,12 @@ namespace Suite.Tests
                 // its point's value, then ramps from the previous one.
                 Assert.True(forceFeel.PlayVibration(0x0002, false, new uint[] { 0, 300, 500 }, new uint[] { 51, 255, 0 }, 6, ""));
                 DeviceStandIn.WaitUntil(() => Completions(6) == 1, "the vibration did not end");
+                // The end is reported before the motor's last value is written.
+                DeviceStandIn.WaitUntil(() => device.Motors().Last().Item2 == 0, "the motor was not zeroed at the end");
                 List<int> values = device.Motors().Select(m => m.Item2).ToList();
                 int fallStart = values.IndexOf(0);
                 Assert.Contains(values.Take(fallStart).Skip(values.IndexOf(100) + 1), v => v > 20 && v < 100);
                 Assert.Contains(values.Skip(fallStart + 1), v => v > 0 && v < 100);
-                Assert.Equal(0, values.Last());
             }
         }
 
