@@ -27,8 +27,7 @@ namespace WelmeTix
 
                 dynamic JSON = JsonConvert.DeserializeObject(response);
                 // Expects a JSON object keyed by app name.
-                string r = Convert.ToString(JSON[app].ToString());
-                return r;
+                return JSON[app].ToString();
             }
             catch (Exception)
             {

@@ -219,84 +219,82 @@ namespace WelmeTix
 
                         }
 
-                        // This local shadows the property of the same name. The assignments below
-                        // use "this." to reach the property.
-                        var Falcon_BMSpresetFile = (from c in settingsXML.Root.Descendants("Falcon_BMS_Preset_File")
+                        var falconBmsPresetFile = (from c in settingsXML.Root.Descendants("Falcon_BMS_Preset_File")
                                          where c.Attribute("Value") != null
                                          select new
                                          {
-                                             res = Convert.ToString(c.Attribute("Value").Value)
+                                             res = c.Attribute("Value").Value
                                          }).Select(b => b.res);
 
                         try
                         {
                             // Any string is accepted here, including an empty one. Only a missing
                             // or duplicated element restores the default name.
-                            this.Falcon_BMSpresetFile = Falcon_BMSpresetFile.Single();
+                            this.Falcon_BMSpresetFile = falconBmsPresetFile.Single();
                         }
                         catch (Exception)
                         {
                             this.Falcon_BMSpresetFile = Wings.Games.Falcon_BMS.ToString() + ".xml";
                         }
 
-                        var Aerofly_FS_2presetFile = (from c in settingsXML.Root.Descendants("Aerofly_FS_2_Preset_File")
+                        var aeroflyFs2PresetFile = (from c in settingsXML.Root.Descendants("Aerofly_FS_2_Preset_File")
                                                     where c.Attribute("Value") != null
                                                     select new
                                        {
-                                           res = Convert.ToString(c.Attribute("Value").Value)
+                                           res = c.Attribute("Value").Value
                                        }).Select(b => b.res);
 
                         try
                         {
-                            this.Aerofly_FS_2presetFile = Aerofly_FS_2presetFile.Single();
+                            this.Aerofly_FS_2presetFile = aeroflyFs2PresetFile.Single();
                         }
                         catch (Exception)
                         {
                             this.Aerofly_FS_2presetFile = Wings.Games.Aerofly_FS_2.ToString() + ".xml";
                       }
 
-                        var War_Thunder_Aviation_presetFile = (from c in settingsXML.Root.Descendants("War_Thunder_Aviation_Preset_File")
+                        var warThunderAviationPresetFile = (from c in settingsXML.Root.Descendants("War_Thunder_Aviation_Preset_File")
                                                       where c.Attribute("Value") != null
                                                       select new
                                                       {
-                                                          res = Convert.ToString(c.Attribute("Value").Value)
+                                                          res = c.Attribute("Value").Value
                                                       }).Select(b => b.res);
 
                         try
                         {
-                            this.War_Thunder_Aviation_presetFile = War_Thunder_Aviation_presetFile.Single();
+                            this.War_Thunder_Aviation_presetFile = warThunderAviationPresetFile.Single();
                         }
                         catch (Exception)
                         {
                             this.War_Thunder_Aviation_presetFile = Wings.Games.War_Thunder_Aviation.ToString() + ".xml";
                         }
 
-                        var IL2_Great_Battles_presetFile = (from c in settingsXML.Root.Descendants("IL2_Great_Battles_Preset_File")
+                        var il2GreatBattlesPresetFile = (from c in settingsXML.Root.Descendants("IL2_Great_Battles_Preset_File")
                                                               where c.Attribute("Value") != null
                                                             select new
                                                             {
-                                                                res = Convert.ToString(c.Attribute("Value").Value)
+                                                                res = c.Attribute("Value").Value
                                                             }).Select(b => b.res);
 
                         try
                         {
-                            this.IL2_Great_Battles_presetFile = IL2_Great_Battles_presetFile.Single();
+                            this.IL2_Great_Battles_presetFile = il2GreatBattlesPresetFile.Single();
                         }
                         catch (Exception)
                         {
                             this.IL2_Great_Battles_presetFile = Wings.Games.IL_2_Great_Battles.ToString() + ".xml";
                         }
 
-                        var Condor_2_presetFile = (from c in settingsXML.Root.Descendants("Condor_2_Preset_File")
+                        var condor2PresetFile = (from c in settingsXML.Root.Descendants("Condor_2_Preset_File")
                                                             where c.Attribute("Value") != null
                                                             select new
                                                             {
-                                                                res = Convert.ToString(c.Attribute("Value").Value)
+                                                                res = c.Attribute("Value").Value
                                                             }).Select(b => b.res);
 
                         try
                         {
-                            this.Condor_2_presetFile = Condor_2_presetFile.Single();
+                            this.Condor_2_presetFile = condor2PresetFile.Single();
                         }
                         catch (Exception)
                         {

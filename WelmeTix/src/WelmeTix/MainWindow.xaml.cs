@@ -102,7 +102,7 @@ namespace WelmeTix
         private string header;
         private Wings.GameChecker gameCheck;
 
-        private List<presetsAssignment> pAL = new List<presetsAssignment>();
+        private List<presetsAssignment> presetsAssignments = new List<presetsAssignment>();
         string startupFolder = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
         string desktopFolder = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
         string title = "SyvaNor-Wings";
@@ -222,7 +222,7 @@ namespace WelmeTix
                                     // With elevated start, CloseMainWindow may not close the
                                     // process, so after a one-second wait it is killed outright.
                                     Thread.Sleep(1000);
-                                    killSswn();
+                                    killSyvaNor();
                                 }
                             }
                         }
@@ -307,7 +307,7 @@ namespace WelmeTix
             }
         }
 
-        private void killSswn()
+        private void killSyvaNor()
         {
             Process[] pByName = Process.GetProcessesByName("SyvaNor-Wings");
             if (pByName.Length > 0)
@@ -353,12 +353,12 @@ namespace WelmeTix
         /// </summary>
         private void makePresetFiles()
         {
-            List<string> nl = new List<string>();
-            nl.Add(l_settings.Falcon_BMSpresetFile);
-            nl.Add(l_settings.Aerofly_FS_2presetFile);
-            nl.Add(l_settings.IL2_Great_Battles_presetFile);
-            nl.Add(l_settings.Condor_2_presetFile);
-            foreach(var name in nl)
+            List<string> presetNames = new List<string>();
+            presetNames.Add(l_settings.Falcon_BMSpresetFile);
+            presetNames.Add(l_settings.Aerofly_FS_2presetFile);
+            presetNames.Add(l_settings.IL2_Great_Battles_presetFile);
+            presetNames.Add(l_settings.Condor_2_presetFile);
+            foreach(var name in presetNames)
             {
                 string fileName = Wings.GameChecker.SettingsFolder + "\\" + name;
                 if (!System.IO.File.Exists(fileName))
@@ -471,21 +471,21 @@ namespace WelmeTix
                         // a note, for example "2;5;note". With fewer parts nothing is shown.
                         if (web.Length > 0)
                         {
-                            int iVersion = Assembly.GetExecutingAssembly().GetName().Version.Major;
-                            int mVersion = Assembly.GetExecutingAssembly().GetName().Version.Minor;
-                            string[] a = web.Split(';');
-                            if (a.Length >= 3)
+                            int majorVersion = Assembly.GetExecutingAssembly().GetName().Version.Major;
+                            int minorVersion = Assembly.GetExecutingAssembly().GetName().Version.Minor;
+                            string[] parts = web.Split(';');
+                            if (parts.Length >= 3)
                             {
-                                string avInfo = String.Format("This application version is out of date. Actual version is {0}.{1}. {2}", a[0], a[1], a[2]);
+                                string avInfo = String.Format("This application version is out of date. Actual version is {0}.{1}. {2}", parts[0], parts[1], parts[2]);
                                 // Convert.ToInt16 throws on a non-numeric part; inside the
                                 // continuation that exception is not caught by the outer try, so
                                 // the label keeps its previous text.
-                                if (iVersion < Convert.ToInt16(a[0]))
+                                if (majorVersion < Convert.ToInt16(parts[0]))
                                 {
                                     this.Dispatcher.Invoke(this.setParams, new object[] { avInfo, Brushes.Red });
                                     return;
                                 }
-                                if (iVersion == Convert.ToInt16(a[0]) && mVersion < Convert.ToInt16(a[1]))
+                                if (majorVersion == Convert.ToInt16(parts[0]) && minorVersion < Convert.ToInt16(parts[1]))
                                 {
                                     this.Dispatcher.Invoke(this.setParams, new object[] { avInfo, Brushes.Red });
                                     return;
@@ -549,7 +549,7 @@ namespace WelmeTix
                 if (l_settings.RunAs)
                 {
                     Thread.Sleep(1000);
-                    killSswn();
+                    killSyvaNor();
                 }
             }
             catch (Exception) { }
@@ -557,16 +557,16 @@ namespace WelmeTix
 
         private void makePresetsAssignmentsList()
         {
-            pAL.Clear();
-            pAL.Add(new presetsAssignment() { GameTitle = Wings.Games.Falcon_BMS.ToString(), CurrentPreset = l_settings.Falcon_BMSpresetFile });
-            pAL.Add(new presetsAssignment() { GameTitle = Wings.Games.War_Thunder_Aviation.ToString(), CurrentPreset = l_settings.War_Thunder_Aviation_presetFile });
-            pAL.Add(new presetsAssignment() { GameTitle = Wings.Games.Aerofly_FS_2.ToString(), CurrentPreset = l_settings.Aerofly_FS_2presetFile });
-            pAL.Add(new presetsAssignment() { GameTitle = Wings.Games.IL_2_Great_Battles.ToString(), CurrentPreset = l_settings.IL2_Great_Battles_presetFile });
-            pAL.Add(new presetsAssignment() { GameTitle = Wings.Games.Condor_2.ToString(), CurrentPreset = l_settings.Condor_2_presetFile });
+            presetsAssignments.Clear();
+            presetsAssignments.Add(new presetsAssignment() { GameTitle = Wings.Games.Falcon_BMS.ToString(), CurrentPreset = l_settings.Falcon_BMSpresetFile });
+            presetsAssignments.Add(new presetsAssignment() { GameTitle = Wings.Games.War_Thunder_Aviation.ToString(), CurrentPreset = l_settings.War_Thunder_Aviation_presetFile });
+            presetsAssignments.Add(new presetsAssignment() { GameTitle = Wings.Games.Aerofly_FS_2.ToString(), CurrentPreset = l_settings.Aerofly_FS_2presetFile });
+            presetsAssignments.Add(new presetsAssignment() { GameTitle = Wings.Games.IL_2_Great_Battles.ToString(), CurrentPreset = l_settings.IL2_Great_Battles_presetFile });
+            presetsAssignments.Add(new presetsAssignment() { GameTitle = Wings.Games.Condor_2.ToString(), CurrentPreset = l_settings.Condor_2_presetFile });
             // Resetting to null forces the grid to re-read the list, since the same List instance
             // is reassigned and does not raise change notices.
             pAL_dataGrid.ItemsSource = null;
-            pAL_dataGrid.ItemsSource = pAL;
+            pAL_dataGrid.ItemsSource = presetsAssignments;
         }
 
         private void ChangePresetAssignment(object sender, RoutedEventArgs e)

@@ -738,9 +738,8 @@ namespace Wings
                             EnableASIOaudio = asioValue.Single().res;
                         }
                         catch (Exception) { }
-                        // Convert.ToString on a string returns the same text. An empty attribute
-                        // selects an empty device id.
-                        var selDeviceValue = from c in root.Root.Descendants("Selected_Audio_Device") where c.Attribute("Value") != null select new { res = Convert.ToString(c.Attribute("Value").Value) };
+                        // An empty attribute selects an empty device id.
+                        var selDeviceValue = from c in root.Root.Descendants("Selected_Audio_Device") where c.Attribute("Value") != null select new { res = c.Attribute("Value").Value };
                         try
                         {
                             SelectedAudioDeviceId = selDeviceValue.Single().res;
@@ -896,7 +895,7 @@ namespace Wings
                         catch (Exception) { }
                         // An empty attribute loads as an empty address. Only a missing or
                         // duplicated element restores the loopback default.
-                        var udRetransmitIpAddr = from c in root.Root.Descendants("Udp_Retransmit_Ip_Addr") where c.Attribute("Value") != null select new { res = Convert.ToString(c.Attribute("Value").Value) };
+                        var udRetransmitIpAddr = from c in root.Root.Descendants("Udp_Retransmit_Ip_Addr") where c.Attribute("Value") != null select new { res = c.Attribute("Value").Value };
                         try
                         {
                             UdpRetransmitIpAddr = udRetransmitIpAddr.Single().res;
@@ -1111,61 +1110,61 @@ namespace Wings
                         {
                             Snsr_Slider_B1 = snsrB1Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B1 = 00; }
+                        catch (Exception) { Snsr_Slider_B1 = 0; }
                         var snsrB2Value = from c in root.Root.Descendants("Sensor_Slider_B2") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B2 = snsrB2Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B2 = 00; }
+                        catch (Exception) { Snsr_Slider_B2 = 0; }
                         var snsrB3Value = from c in root.Root.Descendants("Sensor_Slider_B3") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B3 = snsrB3Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B3 = 00; }
+                        catch (Exception) { Snsr_Slider_B3 = 0; }
                         var snsrB4Value = from c in root.Root.Descendants("Sensor_Slider_B4") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B4 = snsrB4Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B4 = 00; }
+                        catch (Exception) { Snsr_Slider_B4 = 0; }
                         var snsrB5Value = from c in root.Root.Descendants("Sensor_Slider_B5") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B5 = snsrB5Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B5 = 00; }
+                        catch (Exception) { Snsr_Slider_B5 = 0; }
                         var snsrB6Value = from c in root.Root.Descendants("Sensor_Slider_B6") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B6 = snsrB6Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B6 = 00; }
+                        catch (Exception) { Snsr_Slider_B6 = 0; }
                         var snsrB7Value = from c in root.Root.Descendants("Sensor_Slider_B7") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B7 = snsrB7Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B7 = 00; }
+                        catch (Exception) { Snsr_Slider_B7 = 0; }
                         var snsrB8Value = from c in root.Root.Descendants("Sensor_Slider_B8") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B8 = snsrB8Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B8 = 00; }
+                        catch (Exception) { Snsr_Slider_B8 = 0; }
                         var snsrB9Value = from c in root.Root.Descendants("Sensor_Slider_B9") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B9 = snsrB9Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B9 = 00; }
+                        catch (Exception) { Snsr_Slider_B9 = 0; }
                         var snsrB10Value = from c in root.Root.Descendants("Sensor_Slider_B10") where c.Attribute("Value") != null select new { res = stringToDouble(c.Attribute("Value").Value) };
                         try
                         {
                             Snsr_Slider_B10 = snsrB10Value.Single().res;
                         }
-                        catch (Exception) { Snsr_Slider_B10 = 00; }
+                        catch (Exception) { Snsr_Slider_B10 = 0; }
 
                         var snsrSelAdOutValue = from c in root.Root.Descendants("Sensor_Selected_Audio_Device_Out") where c.Attribute("Value") != null select new { res = c.Attribute("Value").Value };
                         try
@@ -1173,7 +1172,7 @@ namespace Wings
                             Snsr_SelectedAudioDeviceOutId = snsrSelAdOutValue.Single().res;
                         }
                         catch (Exception) { }
-                        var snsrSelAdInValue = from c in root.Root.Descendants("Sensor_Selected_Audio_Device_In") where c.Attribute("Value") != null select new { res = Convert.ToString(c.Attribute("Value").Value) };
+                        var snsrSelAdInValue = from c in root.Root.Descendants("Sensor_Selected_Audio_Device_In") where c.Attribute("Value") != null select new { res = c.Attribute("Value").Value };
                         try
                         {
                             Snsr_SelectedAudioDeviceInId = snsrSelAdInValue.Single().res;

@@ -68,14 +68,14 @@ namespace Wings
             {
 				if (Process.GetProcessesByName("launcher").Length > 0)
 				{
-					foreach (Process ld2 in Process.GetProcessesByName("launcher"))
+					foreach (Process launcher in Process.GetProcessesByName("launcher"))
 					{
-						if (ld2.MainWindowTitle == "IL-2 Game Launcher")
+						if (launcher.MainWindowTitle == "IL-2 Game Launcher")
 						{
 							GameRunning = Games.IL_2_Great_Battles;
 							break;
 						}
-						if (ld2.MainWindowTitle.StartsWith("War Thunder"))
+						if (launcher.MainWindowTitle.StartsWith("War Thunder"))
 						{
                             GameRunning = Games.War_Thunder_Aviation;
                             break;
