@@ -82,8 +82,7 @@ namespace ForceFeel
                 foreach (float r in vibration.ramps50ms) {
                     // Ramps are truncated to whole numbers when copied, and negative values pass
                     // through a uint cast.
-                    uint ramp = (uint)r;
-                    ramps50ms.Add(ramp);
+                    ramps50ms.Add((uint)r);
                 }
             }
         }
